@@ -1,0 +1,10 @@
+namespace PelsaNo.DriveSpaceMapper {
+    /// <summary>
+    /// Indicates how the TreeMap should be sorted.
+    /// </summary>
+    public enum TreeMapSortBy {
+        Size,
+        Name,
+        Date
+    }
+}

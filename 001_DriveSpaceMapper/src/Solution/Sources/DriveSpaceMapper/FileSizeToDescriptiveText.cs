@@ -1,0 +1,27 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+using System.Globalization;
+using PelsaNo.DriveSpaceMapper.Indexer;
+
+namespace PelsaNo.DriveSpaceMapper
+{
+    class FileSizeToDescriptiveText : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            string result = "";
+            if (value == null)
+            {
+                return "";
+            }
+            result = ((long)value).ToString("N0", CultureInfo.CurrentCulture.NumberFormat); ;
+            return result;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -31,7 +31,7 @@ namespace PelsaNo.DriveSpaceMapper
                 case IconIndex.GenericFolder: // 0:
                     retval = new Uri(URI_ICON_INDEX_GENERICFOLDER);
                     break;
-                case IconIndex.File: // 3:
+                case IconIndex.GenericFile: // 3:
                     retval = new Uri(URI_ICON_INDEX_GENERICFILE);
                     break;
             }

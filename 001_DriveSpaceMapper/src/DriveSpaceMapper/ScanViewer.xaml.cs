@@ -257,9 +257,9 @@ namespace PelsaNo.DriveSpaceMapper
                     case LastFocusedControl.tvScan:
                         if (tvScan.SelectedItem != null)
                         {
-                            if ((tvScan.SelectedItem as TreeViewItemViewModel).Icon == IconIndex.OpenFolder)
+                            if ((tvScan.SelectedItem as TreeViewItemViewModel).Icon == IconIndex.GenericFolder)
                             {
-                                if ((tvScan.SelectedItem as TreeViewItemViewModel).Status == ScanningStatus.IsCompletedScanning)
+                                if ((tvScan.SelectedItem as TreeViewItemViewModel).Status == ScanningStatus.Finished)
                                 {   //cannot open in new tab something that's still being indexed
                                     flag = true;
                                 }
@@ -281,9 +281,9 @@ namespace PelsaNo.DriveSpaceMapper
                     case LastFocusedControl.lvTop10:
                         if (lvTop10.SelectedItem != null)
                         {
-                            if ((lvTop10.SelectedItem as TreeViewItemViewModel).Icon == IconIndex.OpenFolder)
+                            if ((lvTop10.SelectedItem as TreeViewItemViewModel).Icon == IconIndex.GenericFolder)
                             {
-                                if ((lvTop10.SelectedItem as TreeViewItemViewModel).Status == ScanningStatus.IsCompletedScanning)
+                                if ((lvTop10.SelectedItem as TreeViewItemViewModel).Status == ScanningStatus.Finished)
                                 {   //cannot open in new tab something that's still being indexed
                                     flag = true;
                                 }
@@ -305,9 +305,9 @@ namespace PelsaNo.DriveSpaceMapper
                     case LastFocusedControl.lvList:
                         if (lvList.SelectedItem != null)
                         {   //can have folders
-                            if ((lvList.SelectedItem as TreeViewItemViewModel).Icon == IconIndex.OpenFolder)
+                            if ((lvList.SelectedItem as TreeViewItemViewModel).Icon == IconIndex.GenericFolder)
                             {
-                                if ((lvList.SelectedItem as TreeViewItemViewModel).Status == ScanningStatus.IsCompletedScanning)
+                                if ((lvList.SelectedItem as TreeViewItemViewModel).Status == ScanningStatus.Finished)
                                 {   //cannot open in new tab something that's still being indexed
                                     flag = true;
                                 }
@@ -329,9 +329,9 @@ namespace PelsaNo.DriveSpaceMapper
                     case LastFocusedControl.pcChart:
                         if (pcChart.SelectedItem != null)
                         {   //can have folders
-                            if ((pcChart.SelectedItem.Tag as TreeViewItemViewModel).Icon == IconIndex.OpenFolder)
+                            if ((pcChart.SelectedItem.Tag as TreeViewItemViewModel).Icon == IconIndex.GenericFolder)
                             {
-                                if ((pcChart.SelectedItem.Tag as TreeViewItemViewModel).Status == ScanningStatus.IsCompletedScanning)
+                                if ((pcChart.SelectedItem.Tag as TreeViewItemViewModel).Status == ScanningStatus.Finished)
                                 {   //cannot open in new tab something that's still being indexed
                                     flag = true;
                                 }
@@ -353,9 +353,9 @@ namespace PelsaNo.DriveSpaceMapper
                     case LastFocusedControl.tmTreeMap:
                         if (tmTreeMap.SelectedItem != null)
                         {   //can have folders
-                            if ((tmTreeMap.SelectedItem.Tag as TreeViewItemViewModel).Icon == IconIndex.OpenFolder)
+                            if ((tmTreeMap.SelectedItem.Tag as TreeViewItemViewModel).Icon == IconIndex.GenericFolder)
                             {
-                                if ((tmTreeMap.SelectedItem.Tag as TreeViewItemViewModel).Status == ScanningStatus.IsCompletedScanning)
+                                if ((tmTreeMap.SelectedItem.Tag as TreeViewItemViewModel).Status == ScanningStatus.Finished)
                                 {   //cannot open in new tab something that's still being indexed
                                     flag = true;
                                 }
@@ -664,7 +664,7 @@ namespace PelsaNo.DriveSpaceMapper
         {
             get
             {
-                return mIndexer.Results.Status == ScanningStatus.IsCompletedScanning;
+                return mIndexer.Results.Status == ScanningStatus.Finished;
             }
         }
 
@@ -793,7 +793,7 @@ namespace PelsaNo.DriveSpaceMapper
             ShowTop10(item);
             ShowFullList(item);
             
-            if (this.mIndexer.Results.Status != ScanningStatus.IsCompletedScanning)
+            if (this.mIndexer.Results.Status != ScanningStatus.Finished)
             {    //only trigger the selected item refreshing if the scanning is in progress - when we finish this stuff no longer needs
                 //to further update itself
                 mTimer.Start();
@@ -866,7 +866,7 @@ namespace PelsaNo.DriveSpaceMapper
         {
             this.Dispatcher.Invoke(new ElapsedEventHandler(delegate(object timerSender, ElapsedEventArgs timerArgs)
             {
-                if (this.mIndexer.Results.Status == Indexer.ScanningStatus.IsCompletedScanning)
+                if (this.mIndexer.Results.Status == Indexer.ScanningStatus.Finished)
                 {
                     mTimer.Stop();
                 }
@@ -926,7 +926,7 @@ namespace PelsaNo.DriveSpaceMapper
             }
 
             TreeViewItemViewModel item = lvTop10.SelectedItem as TreeViewItemViewModel;
-            if (item.Status == Indexer.ScanningStatus.IsBeingScanned || item.Status == Indexer.ScanningStatus.IsFreeSpace)
+            if (item.Status == Indexer.ScanningStatus.GatheringNames)
             {
                 return;
                 //ignore selecting free space or a dir being scanned, this is handled inside TreeViewItemViewModel
@@ -954,7 +954,7 @@ namespace PelsaNo.DriveSpaceMapper
                 return;
             }
 
-            if (item.Status == Indexer.ScanningStatus.IsBeingScanned || item.Status == Indexer.ScanningStatus.IsFreeSpace)
+            if (item.Status == Indexer.ScanningStatus.GatheringNames)
             {
                 return;
                 //ignore selecting free space or a dir being scanned, this is handled inside TreeViewItemViewModel
@@ -1067,7 +1067,7 @@ namespace PelsaNo.DriveSpaceMapper
         {
             TreeViewItemViewModel item = e.Item;
             
-            if (item.Status == Indexer.ScanningStatus.IsBeingScanned || item.Status == Indexer.ScanningStatus.IsFreeSpace)
+            if (item.Status == Indexer.ScanningStatus.GatheringNames)
             {
                 return;
                 //ignore selecting free space or a dir being scanned, this is handled inside TreeViewItemViewModel
@@ -1243,5 +1243,12 @@ namespace PelsaNo.DriveSpaceMapper
                 e.Handled = true;
             }
         }        
+    }
+
+    /// <summary>
+    /// Arguments of the ScanningFinished event
+    /// </summary>
+    public class ScanningFinishedEventArgs : EventArgs
+    {
     }
 }

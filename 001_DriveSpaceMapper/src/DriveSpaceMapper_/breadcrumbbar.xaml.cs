@@ -11,7 +11,6 @@ using System.Windows.Input;
 
 namespace PelsaNo.DriveSpaceMapper
 {
-    public delegate void TreeViewItemViewModelSelectedEventHandler(object sender, TreeViewItemViewModelSelectedEventArgs e);
     /// <summary>
     /// Interaction logic for BreadCrumbBar.xaml
     /// </summary>
@@ -92,7 +91,7 @@ namespace PelsaNo.DriveSpaceMapper
         {
             if (value == null) return null;
             ScanningStatus status = (ScanningStatus)value;
-            if (status == ScanningStatus.Idle || status == ScanningStatus.ScanningChildren)
+            if (status == ScanningStatus.Pending || status == ScanningStatus.CalculatingSize)
             {
                 return false;
             }

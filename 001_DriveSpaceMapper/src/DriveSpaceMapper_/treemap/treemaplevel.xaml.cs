@@ -14,7 +14,6 @@ using System.Timers;
 
 namespace PelsaNo.DriveSpaceMapper
 {
-    public delegate void TreeMapSelectedItemChangedHandler(object sender, TreeMapSelectedItemChangedEventArgs e);
     /// <summary>
     /// Interaction logic for TreeMapLevel.xaml
     /// </summary>
@@ -106,7 +105,7 @@ namespace PelsaNo.DriveSpaceMapper
                 mItems = unfiltered;
             }
 
-            mStillScanning = mItems.FindAll(item => item.Status != ScanningStatus.Done && item.Status != ScanningStatus.Cancelled).Count > 0;
+            mStillScanning = mItems.FindAll(item => item.Status != ScanningStatus.Finished && item.Status != ScanningStatus.AccessDenied).Count > 0;
 
         }
 
@@ -198,7 +197,7 @@ namespace PelsaNo.DriveSpaceMapper
                     im.MinHeight = 6;
                     im.EndInit();
                     im.Visibility = Visibility.Hidden;
-                    im.SizeChanged += new SizeChangedEventHandler(im_SizeChanged);
+                    im.SizeChanged += new System.Windows.SizeChangedEventHandler(im_SizeChanged);
                     itemDisplayPanel.Children.Add(im);
                 }
 
@@ -231,9 +230,9 @@ namespace PelsaNo.DriveSpaceMapper
                 itemLabel.TextWrapping = TextWrapping.Wrap;
                 childContainer.Children.Add(itemDisplayPanel);
                 Grid.SetColumn(itemDisplayPanel, 1);
-                itemLabel.FontSize = Depth == 0 && item.Icon == IconIndex.Folder ? itemLabel.FontSize * 2.5 : itemLabel.FontSize;
-                itemLabel.FontWeight = (Depth == 0 && item.Icon == IconIndex.Folder) ? FontWeights.Bold : itemLabel.FontWeight;
-                itemLabel.FontStyle = (Depth == 0 && item.Icon == IconIndex.Folder) ? FontStyles.Italic : itemLabel.FontStyle;
+                itemLabel.FontSize = Depth == 0 && item.Icon == IconIndex.GenericFolder ? itemLabel.FontSize * 2.5 : itemLabel.FontSize;
+                itemLabel.FontWeight = (Depth == 0 && item.Icon == IconIndex.GenericFolder) ? FontWeights.Bold : itemLabel.FontWeight;
+                itemLabel.FontStyle = (Depth == 0 && item.Icon == IconIndex.GenericFolder) ? FontStyles.Italic : itemLabel.FontStyle;
                 itemLabel.Text = item.Label;
 
                 if (item.IsSelected)
@@ -243,7 +242,7 @@ namespace PelsaNo.DriveSpaceMapper
             }
         }
 
-        private void im_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void im_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
             Image image = sender as Image;
             if (image.ActualHeight >= 6 && image.ActualWidth >= 6)
@@ -499,7 +498,7 @@ namespace PelsaNo.DriveSpaceMapper
             return Math.Max((tempHeight * 1.75) / tempWidth, tempWidth / (tempHeight * 1.75));
         }
 
-        private void cvsContainer_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void cvsContainer_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
             TriggerRedraw ();
         }

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Threading;
 using PelsaNo.DriveSpaceMapper.Properties;
 
 namespace PelsaNo.DriveSpaceMapper
@@ -31,5 +32,11 @@ namespace PelsaNo.DriveSpaceMapper
             CommandlineArguments = e.Args;
         }
         public static string[] CommandlineArguments { get; set; }
+
+        /// <summary>Shows the unexpected-error window; the exception then goes on unhandled.</summary>
+        private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            new UnhandledExceptionFeedback().ShowDialog();
+        }
     }
 }

@@ -145,7 +145,7 @@ namespace PelsaNo.DriveSpaceMapper
 
             DiskSmartGetVersion     = ((DiskBase << 16) | (( (uint) EMethod.Buffered << 14) | ((0x0020) << 2) | (uint) EAccess.Any)),
             DiskSmartSendDriveCommand   = ((DiskBase << 16) | (( (uint) EMethod.Buffered << 14) | ((0x0021) << 2) | (uint) EAccess.Any)),
-            DiskSmartRcvDriveData   = ((DiskBase << 16) | (( (uint) EMethod.Buffered << 14) | ((0x0022) << 2) | (uint) EAccess.Any)),
+            DiskSmartRcvDriveData   = ((DiskBase << 16) | (( (uint) (EAccess.Read | EAccess.Write) << 14) | ((0x0022) << 2) | (uint) EMethod.Buffered)),
 
             DiskUpdateDriveSize         = ((DiskBase << 16) | (( (uint) EMethod.Buffered << 14) | ((0x0032) << 2) | (uint) EAccess.Any)),
             DiskGrowPartition           = ((DiskBase << 16) | (( (uint) EMethod.Buffered << 14) | ((0x0034) << 2) | (uint) EAccess.Any)),
@@ -325,14 +325,36 @@ namespace PelsaNo.DriveSpaceMapper
             Write = 0x00000002,
             Delete = 0x00000004
         }
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct SENDCMDINPARAMS
         {
-            public UInt64 cBufferSize; //size of the bBuffer 
+            public UInt32 cBufferSize; //size of the bBuffer 
             public IDEREGS irDriveRegs; //structure with drive register values.
             public byte bDriveNumber; //physical drive number to send command to (0,1,2,3).
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
             public byte[] bReserved; //Reserved for future expansion.
-            public UInt64[] dwReserved; //For future use.
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+            public UInt32[] dwReserved; //For future use.
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1)]
             public byte[] bBuffer; //Input buffer.
+        }
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct DRIVERSTATUS
+        {
+            public byte bDriverError; // error code from the driver, 0 if none
+            public byte bIDEError; // contents of the IDE error register
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
+            public byte[] bReserved;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
+            public UInt32[] dwReserved;
+        }
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct SENDCMDOUTPARAMS
+        {
+            public UInt32 cBufferSize; //size of the bBuffer
+            public DRIVERSTATUS DriverStatus; //driver's error codes
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 512)]
+            public byte[] bBuffer; //the data read from the drive
         }
         public struct IDEREGS
         {
@@ -371,20 +393,28 @@ namespace PelsaNo.DriveSpaceMapper
 
         private void GetAllInformation()
         {
+            lvSMARTItems.Items.Clear();
             IntPtr handleToVolume = CreateFile(
                 @"\\.\" + drive.DriveLetter + ":" ,
-                FileAccess.GenericRead,
+                FileAccess.GenericRead | FileAccess.GenericWrite,
                 FileShare.Read | FileShare.Write,
                 (IntPtr)(0),
                 FileMode.OpenExisting,
                 FileAttributes.Normal,
                 (IntPtr)(0)); 
 
-            //Set up data structures for IDENTIFY command.
+            //Set up data structures for the SMART READ DATA command.
             SENDCMDINPARAMS pic = new SENDCMDINPARAMS();
-            pic.cBufferSize = 0x01;
+            pic.cBufferSize = 512;
+            pic.irDriveRegs.bFeaturesReg = 0xD0;
+            pic.irDriveRegs.bSectorCountReg = 1;
+            pic.irDriveRegs.bSectorNumberReg = 1;
+            pic.irDriveRegs.bCylLowReg = 0x4F;
+            pic.irDriveRegs.bCylHighReg = 0xC2;
+            pic.irDriveRegs.bDriveHeadReg = 0xA0;
+            pic.irDriveRegs.bCommandReg = 0xB0;
             pic.bReserved = new byte[3];
-            pic.dwReserved = new ulong[4];
+            pic.dwReserved = new uint[4];
             pic.bBuffer = new byte[1];
 
             SENDCMDOUTPARAMS po = new SENDCMDOUTPARAMS();
@@ -410,6 +440,27 @@ namespace PelsaNo.DriveSpaceMapper
             if (!success)
             {
                 var ex = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+                lvSMARTItems.Items.Add("Error " + ex + ": " + new System.ComponentModel.Win32Exception(ex).Message);
+            }
+            else
+            {
+                //the attribute table starts at offset 2: 30 entries of 12 bytes
+                //(id, 2 flag bytes, current, worst, 6-byte raw value, reserved)
+                po = (SENDCMDOUTPARAMS)System.Runtime.InteropServices.Marshal.PtrToStructure(pOut, typeof(SENDCMDOUTPARAMS));
+                for (int offset = 2; offset < 2 + 30 * 12; offset += 12)
+                {
+                    if (po.bBuffer[offset] == 0)
+                    {
+                        continue;
+                    }
+                    long raw = 0;
+                    for (int i = 10; i >= 5; i--)
+                    {
+                        raw = (raw << 8) | po.bBuffer[offset + i];
+                    }
+                    lvSMARTItems.Items.Add(string.Format("Attribute {0}: current {1}, worst {2}, raw {3}",
+                        po.bBuffer[offset], po.bBuffer[offset + 3], po.bBuffer[offset + 4], raw));
+                }
             }
 
             System.Runtime.InteropServices.Marshal.FreeHGlobal(pTest);
@@ -419,7 +470,7 @@ namespace PelsaNo.DriveSpaceMapper
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-
+            Close();
         }
     }
 }

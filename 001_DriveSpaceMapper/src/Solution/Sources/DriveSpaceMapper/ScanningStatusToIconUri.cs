@@ -29,14 +29,14 @@ namespace PelsaNo.DriveSpaceMapper
             Uri result = null;
             switch (status)
             {
-                case ScanningStatus.AccessViolation:
+                case ScanningStatus.AccessDenied:
                     result = new Uri(ScanningStatusToIconUri.URI_ICON_STATUS_ACCESSVIOLATION);
                     break;
-                case ScanningStatus.Completed:
+                case ScanningStatus.Finished:
                     result = new Uri(ScanningStatusToIconUri.URI_ICON_STATUS_FINISHED);
                     break;
-                case ScanningStatus.InProgress:
-                case ScanningStatus.Paused:
+                case ScanningStatus.GatheringNames:
+                case ScanningStatus.CalculatingSize:
                     result = new Uri(ScanningStatusToIconUri.URI_ICON_STATUS_INPROGRESS);
                     break;
                 case ScanningStatus.Pending:

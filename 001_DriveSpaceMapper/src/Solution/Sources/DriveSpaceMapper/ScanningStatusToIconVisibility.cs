@@ -14,7 +14,7 @@ namespace PelsaNo.DriveSpaceMapper
             if (value != null)
             {
                 var status = (ScanningStatus)value;
-                if (status == ScanningStatus.Completed)
+                if (status == ScanningStatus.Finished)
                 {
                     visibility = Visibility.Hidden;
                 }

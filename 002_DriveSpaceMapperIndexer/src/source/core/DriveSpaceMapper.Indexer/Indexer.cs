@@ -112,13 +112,12 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
             try
             {
                 Scan(Results);
+                Results.Status = ScanningStatus.Finished;
                 mScanFinished.Set();
 
                 if (ScanCompleted != null) {
                     ScanCompleted(this, new EventArgs());
                 }
-
-                Results.Status = ScanningStatus.Finished;
             }
             catch (ThreadAbortException)
             {

@@ -53,11 +53,13 @@ namespace PelsaNo.DriveSpaceMapper.Indexer.Tests
             Indexer indexer = new Indexer(mRoot);
             int foldersScanned = 0;
             int scansCompleted = 0;
+            ScanningStatus statusWhenCompleted = ScanningStatus.Pending;
             ManualResetEvent completed = new ManualResetEvent(false);
             indexer.FolderScanned += (sender, e) => Interlocked.Increment(ref foldersScanned);
             indexer.ScanCompleted += (sender, e) =>
             {
                 Interlocked.Increment(ref scansCompleted);
+                statusWhenCompleted = indexer.Results.Status;
                 completed.Set();
             };
 
@@ -75,6 +77,7 @@ namespace PelsaNo.DriveSpaceMapper.Indexer.Tests
             Assert.True(completed.WaitOne(Timeout));
             Assert.Equal(3, foldersScanned);
             Assert.Equal(1, scansCompleted);
+            Assert.Equal(ScanningStatus.Finished, statusWhenCompleted);
         }
 
         [Fact]

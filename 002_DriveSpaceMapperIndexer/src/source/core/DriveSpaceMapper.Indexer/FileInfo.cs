@@ -4,6 +4,8 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
 {
     public class FileInfo : ItemInfoBase
     {
+        private uint mClusterSize;
+
         public FileInfo(ItemInfoBase parent, string fileName, uint clusterSize) : base(parent)
         {
             System.IO.FileInfo fi = new System.IO.FileInfo(fileName); 
@@ -14,6 +16,7 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
             DateModified = fi.LastWriteTime;
             HasChildren = false;
             FileSize = fi.Length;
+            mClusterSize = clusterSize;
 
             // Round the size up to whole clusters
             OccupiedSpace = clusterSize * ((fi.Length + clusterSize - 1) / clusterSize);
@@ -23,7 +26,8 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
         public override void Refresh()
         {
             System.IO.FileInfo fi = new System.IO.FileInfo(FullName);
-            OccupiedSpace = fi.Length;
+            FileSize = fi.Length;
+            OccupiedSpace = mClusterSize * ((fi.Length + mClusterSize - 1) / mClusterSize);
         }
     }
 }

@@ -45,7 +45,12 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
             uint totalNumberOfClusters;
             DirectoryInfo di = new System.IO.DirectoryInfo(rootToStartFrom);
             string volume = di.Root.FullName;
-            GetDiskFreeSpace(volume, out clusterSize, out bytesPerSector, out numberOfFreeClusters, out totalNumberOfClusters);
+            if (!GetDiskFreeSpace(volume, out clusterSize, out bytesPerSector, out numberOfFreeClusters, out totalNumberOfClusters))
+            {
+                // The volume does not tell its layout (a network share, say): count the bytes themselves.
+                clusterSize = 1;
+                bytesPerSector = 1;
+            }
 
             mBytesPerSector = bytesPerSector;
             mSectorsPerCluster = clusterSize;
@@ -99,8 +104,13 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
 
         public void AbortScan()
         {
+            if (mWorker == null)
+            {
+                return;
+            }
             mWorker.Abort();
             mWorker.Join();
+            mScanFinished.Set();
         }
 
         #endregion
@@ -128,6 +138,7 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
                 {
                     Results.Parent.RemoveChild(Results);
                 }
+                mScanFinished.Set();
             }
         }
 
@@ -155,6 +166,12 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
                 baseItem.Status = ScanningStatus.AccessDenied;
                 return;
             }
+            catch (IOException ex) when (!(ex is DirectoryNotFoundException))
+            {
+                // A path too long, or another error listing the folder: it cannot be read.
+                baseItem.Status = ScanningStatus.AccessDenied;
+                return;
+            }
 
             List<FolderInfo> folders = new List<FolderInfo>();
 
@@ -169,7 +186,16 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
                 }
                 foreach ( string strFile in files )
                 {
-                    ItemInfoBase ifi = new FileInfo(baseItem, strFile, clusterSize);
+                    ItemInfoBase ifi;
+                    try
+                    {
+                        ifi = new FileInfo(baseItem, strFile, clusterSize);
+                    }
+                    catch (FileNotFoundException)
+                    {
+                        // Deleted since the folder was listed.
+                        continue;
+                    }
                     baseItem.IncrementFileCount();
                     baseItem.AddChild(ifi);
                 }
@@ -189,7 +215,16 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
             foreach (FolderInfo folder in folders)
             {
                 folder.Status = ScanningStatus.Pending;
-                Scan(folder);
+                try
+                {
+                    Scan(folder);
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    // Deleted since its parent was listed.
+                    baseItem.RemoveChild(folder);
+                    continue;
+                }
 
                 if (folder.Status != ScanningStatus.AccessDenied)
                 {

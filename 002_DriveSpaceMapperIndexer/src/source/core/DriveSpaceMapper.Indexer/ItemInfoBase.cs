@@ -90,11 +90,12 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
         public abstract void Refresh();
 
         /// <summary>
-        /// Drops all children from the Children collection, and resets the size.
+        /// Drops all children from the Children collection, and resets the size and the counts.
         /// </summary>
         internal void ClearChildren()
         {
             mChildren.Clear();
+            DecrementCounts(FileCount, FolderCount);
 
             long oldOccupiedSpace = OccupiedSpace;
             long oldFileSize = FileSize;
@@ -114,7 +115,7 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
         }
 
         /// <summary>
-        /// Drops the referenced child from the Children collection, and updates the size.
+        /// Drops the referenced child from the Children collection, and updates the size and the counts.
         /// </summary>
         internal void RemoveChild(ItemInfoBase child)
         {
@@ -128,8 +129,22 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
             FileSize = newFileSize;
 
             mChildren.Remove(child);
+            DecrementCounts(child.FileCount + (child is FileInfo ? 1 : 0), child.FolderCount + (child is FolderInfo ? 1 : 0));
 
             SendNewSizeEvent(oldFileSize, newFileSize, oldOccupiedSpace, newOccupiedSpace);
+        }
+
+        /// <summary>
+        /// Takes the counts of dropped files and folders off this node and all above it.
+        /// </summary>
+        private void DecrementCounts(long files, long folders)
+        {
+            FileCount -= files;
+            FolderCount -= folders;
+            if (Parent != null)
+            {
+                Parent.DecrementCounts(files, folders);
+            }
         }
 
         /// <summary>

@@ -114,6 +114,18 @@ namespace PelsaNo.DriveSpaceMapper.Indexer.Tests
         }
 
         [Fact]
+        public void EndScanReturnsWhenTheScanEndsUnfinished()
+        {
+            Scan(new Indexer(Path.Combine(mRoot, "missing")));
+
+            Indexer aborted = new Indexer(mRoot);
+            aborted.PauseScan();
+            aborted.BeginScan();
+            aborted.AbortScan();
+            Within(aborted.EndScan);
+        }
+
+        [Fact]
         public void RefreshPicksUpNewFilesAndUpdatesParentSize()
         {
             FolderInfo root = ScanRoot();
@@ -126,6 +138,46 @@ namespace PelsaNo.DriveSpaceMapper.Indexer.Tests
             Assert.Contains(sub.Children, c => c.Label == "new.txt");
             Assert.Equal(1100, sub.FileSize);
             Assert.Equal(1110, root.FileSize);
+            Assert.Equal(3, root.FileCount);
+            Assert.Equal(2, root.FolderCount);
+        }
+
+        [Fact]
+        public void RefreshLeavesOutWhatIsDeletedWhileItScans()
+        {
+            FolderInfo root = ScanRoot();
+            ItemInfoBase sub = Child(root, "sub");
+            WhenAdded(sub, "deeper", () =>
+            {
+                Directory.Delete(Path.Combine(mSub, "deeper"));
+                File.Delete(Path.Combine(mSub, "b.txt"));
+            });
+
+            sub.Refresh();
+
+            WaitFor(() => sub.Status == ScanningStatus.Finished);
+            Assert.Contains(sub, root.Children);
+            Assert.Empty(sub.Children);
+            Assert.Equal(10, root.FileSize);
+        }
+
+        [Fact]
+        public void RefreshMarksAFolderThatCannotBeListedAccessDenied()
+        {
+            FolderInfo root = ScanRoot();
+            ItemInfoBase sub = Child(root, "sub");
+            string deeper = Path.Combine(mSub, "deeper");
+            WhenAdded(sub, "deeper", () =>
+            {
+                Directory.Delete(deeper);
+                WriteFile(deeper, 1);
+            });
+
+            sub.Refresh();
+
+            WaitFor(() => sub.Status == ScanningStatus.Finished);
+            Assert.Equal(ScanningStatus.AccessDenied, Child(sub, "deeper").Status);
+            Assert.Equal(100, sub.FileSize);
         }
 
         [Fact]
@@ -209,6 +261,20 @@ namespace PelsaNo.DriveSpaceMapper.Indexer.Tests
         private static ItemInfoBase Child(ItemInfoBase folder, string label)
         {
             return folder.Children.Single(c => c.Label == label);
+        }
+
+        /// <summary>
+        /// Runs the action on the scanning thread when the folder gets a child of the given label.
+        /// </summary>
+        private static void WhenAdded(ItemInfoBase folder, string label, Action action)
+        {
+            folder.ChildAdded += (sender, e) =>
+            {
+                if (e.Child.Label == label)
+                {
+                    action();
+                }
+            };
         }
 
         private static void Scan(Indexer indexer)

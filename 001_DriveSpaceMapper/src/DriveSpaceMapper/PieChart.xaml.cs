@@ -40,7 +40,7 @@ namespace PelsaNo.DriveSpaceMapper
 
         void mTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            lock (mTimer)
+            lock (mTimerLock)
             {
                 if (mTimer != null)
                     mTimer.Stop();
@@ -99,7 +99,7 @@ namespace PelsaNo.DriveSpaceMapper
             }
 
             // add a delay before doing the expensive drawing operation            
-            lock (mTimer)
+            lock (mTimerLock)
             {
                 if (mTimer != null)
                     mTimer.Start();
@@ -109,7 +109,7 @@ namespace PelsaNo.DriveSpaceMapper
         void item_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // add a delay before doing the expensive drawing operation            
-            lock (mTimer)
+            lock (mTimerLock)
             {
                 if (mTimer != null)
                 {
@@ -137,13 +137,18 @@ namespace PelsaNo.DriveSpaceMapper
         }
 
         private System.Timers.Timer mTimer = new System.Timers.Timer(250);
+        private readonly object mTimerLock = new object();
 
         public ObservableCollection<PieItem> Items
         {
             get { return this.mItems; }
             set
             {
+                this.mItems.CollectionChanged -= new NotifyCollectionChangedEventHandler(mItems_CollectionChanged);
                 this.mItems = value;
+                this.mItems.CollectionChanged += new NotifyCollectionChangedEventHandler(mItems_CollectionChanged);
+                mItems_CollectionChanged(this.mItems, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, this.mItems.ToList()));
+                lbLegenda.ItemsSource = this.mItems;
                 UpdateChart();
             }
         }
@@ -153,7 +158,7 @@ namespace PelsaNo.DriveSpaceMapper
             // only display the top 150 segments on the pie chart
             if (this.mItems.Count > 150)
             {
-                List<PieItem> bigItems = new List<PieItem>(this.mItems.OrderByDescending(i => i.Fraction).Take(150));
+                List<PieItem> bigItems = new List<PieItem>(this.mItems.OrderByDescending(i => i.FileSize).Take(150));
                 DrawChart(bigItems);
             }
             else
@@ -182,7 +187,7 @@ namespace PelsaNo.DriveSpaceMapper
             foreach (PieItem item in itemsToDraw)
                 allSize += item.FileSize;
             foreach (PieItem item in itemsToDraw)
-                item.Fraction = item.FileSize / allSize;
+                item.Fraction = allSize > 0 ? item.FileSize / allSize : 0;
 
             Size pieContainingSize = this.GetPieContainingSize();
             pieContainingSize.Height = pieContainingSize.Height / 2;
@@ -568,7 +573,7 @@ namespace PelsaNo.DriveSpaceMapper
 
         public void Dispose()
         {
-            lock (mTimer)
+            lock (mTimerLock)
             {
                 System.Timers.Timer tempTimer = mTimer;
                 mTimer = null;

@@ -738,10 +738,11 @@ namespace PelsaNo.DriveSpaceMapper
         }
 
         /// <summary>
-        /// Calls dispose on the underlying indexer
+        /// Calls dispose on the underlying indexer and stops refreshing
         /// </summary>
         public void Dispose()
         {
+            mTimer.Dispose();
             mIndexer.Dispose();
         }
        
@@ -872,7 +873,11 @@ namespace PelsaNo.DriveSpaceMapper
                 }
                 else
                 {   //keep triggering 
-                    mTimer.Start();
+                    try
+                    {
+                        mTimer.Start();
+                    }
+                    catch (ObjectDisposedException) { }     //the tab was closed
                 }
 
                 TreeViewItemViewModel selected = tvScan.SelectedItem as TreeViewItemViewModel;
@@ -1125,9 +1130,9 @@ namespace PelsaNo.DriveSpaceMapper
             {
                 foreach (ItemInfoBase item in root.Children)
                 {
-                    builder.Append(item.FullName);
+                    builder.Append(CsvField(item.FullName));
                     builder.Append(",");
-                    builder.Append(item.Label);
+                    builder.Append(CsvField(item.Label));
                     builder.Append(",");
                     builder.Append(item.FileSize);
                     builder.Append(",");
@@ -1146,6 +1151,15 @@ namespace PelsaNo.DriveSpaceMapper
                     ExportCSV(item, builder);
                 }
             }
+        }
+
+        /// <summary>
+        /// Quotes a CSV field, so that commas and quotes in it stay inside its column
+        /// </summary>
+        /// <param name="value"></param>
+        private static string CsvField(string value)
+        {
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace PelsaNo.DriveSpaceMapper.TreeMap {
         }
 
         /// <summary>
-        /// Loads the children of mItem into Children when their counts differ.
+        /// Loads the children of mItem into Children anew when their counts differ.
         /// </summary>
         internal void LoadChildren() {
             this.mItem.ForceLoadChildren();
@@ -35,6 +35,7 @@ namespace PelsaNo.DriveSpaceMapper.TreeMap {
                 if(this.mItem.Children.Count == this.Children.Count) {
                     return;
                 }
+                this.Children.Clear();
                 foreach(TreeViewItemViewModel i in this.mItem.Children) {
                     TreeMapItem tmi = new TreeMapItem(i);
                     tmi.Tag = i;
@@ -141,7 +142,7 @@ namespace PelsaNo.DriveSpaceMapper.TreeMap {
             get { return this.mActualRectangle; }
             set {
                 this.mActualRectangle = value;
-                this.OnPropertyChanged("Rectangle");
+                this.OnPropertyChanged("ActualRectangle");
             }
         }
 

@@ -27,6 +27,7 @@ namespace PelsaNo.DriveSpaceMapper
         List<TreeMapItem> mItems = new List<TreeMapItem>();
         TreeMapItem mSelectedItem;
         int mDepth;
+        List<TreeMapLevel> mChildLevels = new List<TreeMapLevel>();     //nested levels drawn in the items
 
         public TreeMapLevel()
         {
@@ -70,7 +71,7 @@ namespace PelsaNo.DriveSpaceMapper
 
             TriggerRedraw();
             
-            if (mItems.Count == 0)
+            if (mUnfilteredItems.Count == 0)
             {
                 SelectedItem = null;
             }
@@ -86,13 +87,13 @@ namespace PelsaNo.DriveSpaceMapper
             switch (App.TreeMapSorting)
             {
                 case TreeMapSortBy.Date:
-                    unfiltered = mUnfilteredItems.OrderByDescending(item => item.DateModified).AsParallel<TreeMapItem>().ToList();
+                    unfiltered = mUnfilteredItems.OrderByDescending(item => item.DateModified).AsParallel<TreeMapItem>().AsOrdered().ToList();
                     break;
                 case TreeMapSortBy.Name:
-                    unfiltered = mUnfilteredItems.OrderBy(item => item.Label).AsParallel<TreeMapItem>().ToList();
+                    unfiltered = mUnfilteredItems.OrderBy(item => item.Label).AsParallel<TreeMapItem>().AsOrdered().ToList();
                     break;
                 case TreeMapSortBy.Size:
-                    unfiltered = mUnfilteredItems.OrderByDescending(item => item.FileSize).AsParallel<TreeMapItem>().ToList();
+                    unfiltered = mUnfilteredItems.OrderByDescending(item => item.FileSize).AsParallel<TreeMapItem>().AsOrdered().ToList();
                     break;
             }
 
@@ -152,6 +153,7 @@ namespace PelsaNo.DriveSpaceMapper
             {
                 return;
             }
+            ReleaseChildLevels();
             cvsContainer.Children.RemoveRange(0, cvsContainer.Children.Count);
             CalculateSizes();
 
@@ -214,6 +216,7 @@ namespace PelsaNo.DriveSpaceMapper
                 {
                     //Draw child TreeMap
                     TreeMapLevel child = new TreeMapLevel();
+                    mChildLevels.Add(child);
                     item.LoadChildren();
                     foreach (TreeMapItem childItem in item.Children)
                     {
@@ -240,6 +243,23 @@ namespace PelsaNo.DriveSpaceMapper
                     HighlightItem(childContainer);
                 }
             }
+        }
+
+        /// <summary>
+        /// Lets go of the nested levels of the last drawing: they stop redrawing and listening to their items
+        /// </summary>
+        private void ReleaseChildLevels()
+        {
+            foreach (TreeMapLevel child in mChildLevels)
+            {
+                child.ReleaseChildLevels();
+                child.mTimer.Dispose();
+                while (child.Items.Count > 0)
+                {
+                    child.Items.RemoveAt(child.Items.Count - 1);    //unhooks the item
+                }
+            }
+            mChildLevels.Clear();
         }
 
         private void im_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
@@ -297,9 +317,7 @@ namespace PelsaNo.DriveSpaceMapper
 
         private static void HighlightItem(Grid childContainer)
         {
-            Border selectedItemBorder = new Border();
-            selectedItemBorder.Height = childContainer.ActualHeight;
-            selectedItemBorder.Width = childContainer.ActualWidth;
+            Border selectedItemBorder = new Border();     //stretches over the whole item, laid out or not
             childContainer.Children.Add(selectedItemBorder);
             Grid.SetColumnSpan(selectedItemBorder, childContainer.ColumnDefinitions.Count);
             Brush b = new SolidColorBrush(SystemColors.HighlightColor);

@@ -402,6 +402,12 @@ namespace PelsaNo.DriveSpaceMapper
                 FileMode.OpenExisting,
                 FileAttributes.Normal,
                 (IntPtr)(0)); 
+            if (handleToVolume == new IntPtr(-1))
+            {   //INVALID_HANDLE_VALUE: show why the drive could not be opened
+                var openError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+                lvSMARTItems.Items.Add("Error " + openError + ": " + new System.ComponentModel.Win32Exception(openError).Message);
+                return;
+            }
 
             //Set up data structures for the SMART READ DATA command.
             SENDCMDINPARAMS pic = new SENDCMDINPARAMS();

@@ -39,21 +39,21 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
         /// </summary>
         private void GetClusterInfo(string rootToStartFrom)
         {
-            uint clusterSize;
+            uint sectorsPerCluster;
             uint bytesPerSector;
             uint numberOfFreeClusters;
             uint totalNumberOfClusters;
-            DirectoryInfo di = new System.IO.DirectoryInfo(rootToStartFrom);
+            DirectoryInfo di = new DirectoryInfo(rootToStartFrom);
             string volume = di.Root.FullName;
-            if (!GetDiskFreeSpace(volume, out clusterSize, out bytesPerSector, out numberOfFreeClusters, out totalNumberOfClusters))
+            if (!GetDiskFreeSpace(volume, out sectorsPerCluster, out bytesPerSector, out numberOfFreeClusters, out totalNumberOfClusters))
             {
                 // The volume does not tell its layout (a network share, say): count the bytes themselves.
-                clusterSize = 1;
+                sectorsPerCluster = 1;
                 bytesPerSector = 1;
             }
 
             mBytesPerSector = bytesPerSector;
-            mSectorsPerCluster = clusterSize;
+            mSectorsPerCluster = sectorsPerCluster;
         }
 
         public Indexer(FolderInfo root)

@@ -66,7 +66,7 @@ namespace PelsaNo.DriveSpaceMapper.Indexer
 
         #region Private Members
 
-        private object mSizeLock = default(DateTime);
+        private object mSizeLock = new object();
         private long mFileSize;
         private long mOccupiedSpace;
         private List<ItemInfoBase> mChildren;

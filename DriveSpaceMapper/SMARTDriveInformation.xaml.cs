@@ -398,13 +398,13 @@ namespace PelsaNo.DriveSpaceMapper
                 @"\\.\" + drive.DriveLetter + ":" ,
                 FileAccess.GenericRead | FileAccess.GenericWrite,
                 FileShare.Read | FileShare.Write,
-                (IntPtr)(0),
+                IntPtr.Zero,
                 FileMode.OpenExisting,
                 FileAttributes.Normal,
-                (IntPtr)(0)); 
+                IntPtr.Zero); 
             if (handleToVolume == new IntPtr(-1))
             {   //INVALID_HANDLE_VALUE: show why the drive could not be opened
-                var openError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+                var openError = Marshal.GetLastWin32Error();
                 lvSMARTItems.Items.Add("Error " + openError + ": " + new System.ComponentModel.Win32Exception(openError).Message);
                 return;
             }
@@ -426,33 +426,33 @@ namespace PelsaNo.DriveSpaceMapper
             SENDCMDOUTPARAMS po = new SENDCMDOUTPARAMS();
             int iBytesReturned = 0;
 
-            IntPtr pTest = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(pic));
-            System.Runtime.InteropServices.Marshal.StructureToPtr(pic, pTest, false);
+            IntPtr pIn = Marshal.AllocHGlobal(Marshal.SizeOf(pic));
+            Marshal.StructureToPtr(pic, pIn, false);
 
-            IntPtr pOut = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(po));
-            System.Runtime.InteropServices.Marshal.StructureToPtr(po, pOut, false);
+            IntPtr pOut = Marshal.AllocHGlobal(Marshal.SizeOf(po));
+            Marshal.StructureToPtr(po, pOut, false);
 
             NativeOverlapped ol = new NativeOverlapped();
 
             bool success = DeviceIoControl(
 		        handleToVolume,
 		        EIOControlCode.DiskSmartRcvDriveData,
-		        pTest,
-		        System.Runtime.InteropServices.Marshal.SizeOf(pic),
+		        pIn,
+		        Marshal.SizeOf(pic),
 		        pOut,
-		        System.Runtime.InteropServices.Marshal.SizeOf(po),
+		        Marshal.SizeOf(po),
 		        ref iBytesReturned,
 		        ref ol);
             if (!success)
             {
-                var ex = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
-                lvSMARTItems.Items.Add("Error " + ex + ": " + new System.ComponentModel.Win32Exception(ex).Message);
+                var error = Marshal.GetLastWin32Error();
+                lvSMARTItems.Items.Add("Error " + error + ": " + new System.ComponentModel.Win32Exception(error).Message);
             }
             else
             {
                 //the attribute table starts at offset 2: 30 entries of 12 bytes
                 //(id, 2 flag bytes, current, worst, 6-byte raw value, reserved)
-                po = (SENDCMDOUTPARAMS)System.Runtime.InteropServices.Marshal.PtrToStructure(pOut, typeof(SENDCMDOUTPARAMS));
+                po = (SENDCMDOUTPARAMS)Marshal.PtrToStructure(pOut, typeof(SENDCMDOUTPARAMS));
                 for (int offset = 2; offset < 2 + 30 * 12; offset += 12)
                 {
                     if (po.bBuffer[offset] == 0)
@@ -469,8 +469,8 @@ namespace PelsaNo.DriveSpaceMapper
                 }
             }
 
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(pTest);
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(pOut);
+            Marshal.FreeHGlobal(pIn);
+            Marshal.FreeHGlobal(pOut);
             CloseHandle(handleToVolume);
         }
 

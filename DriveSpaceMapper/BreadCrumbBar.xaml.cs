@@ -43,7 +43,7 @@ namespace PelsaNo.DriveSpaceMapper
             if (TrackBackSelected != null)
             {
                 TreeViewItemViewModelSelectedEventArgs args = new TreeViewItemViewModelSelectedEventArgs();
-                args.Item = item as TreeViewItemViewModel;
+                args.Item = item;
                 TrackBackSelected(this, args);
             }
         }

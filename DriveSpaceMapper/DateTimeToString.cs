@@ -15,8 +15,7 @@ namespace PelsaNo.DriveSpaceMapper
                 return "";
             }
             var date = (DateTime)value;
-            string str = date.ToShortDateString() + " " + date.ToShortTimeString();
-            return str;
+            return date.ToShortDateString() + " " + date.ToShortTimeString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

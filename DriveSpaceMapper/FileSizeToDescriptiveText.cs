@@ -10,13 +10,11 @@ namespace PelsaNo.DriveSpaceMapper
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string result = "";
             if (value == null)
             {
                 return "";
             }
-            result = ((long)value).ToString("N0", CultureInfo.CurrentCulture.NumberFormat); ;
-            return result;
+            return ((long)value).ToString("N0", CultureInfo.CurrentCulture.NumberFormat);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -28,10 +28,10 @@ namespace PelsaNo.DriveSpaceMapper
 
             switch (index)
             {
-                case IconIndex.GenericFolder: // 0:
+                case IconIndex.GenericFolder:
                     retval = new Uri(URI_ICON_INDEX_GENERICFOLDER);
                     break;
-                case IconIndex.GenericFile: // 3:
+                case IconIndex.GenericFile:
                     retval = new Uri(URI_ICON_INDEX_GENERICFILE);
                     break;
             }

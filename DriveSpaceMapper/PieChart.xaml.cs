@@ -506,7 +506,7 @@ namespace PelsaNo.DriveSpaceMapper
             this.lbLegenda.ScrollIntoView(pieItemAtLocation);
             this.lbLegenda.Focus();
 
-            tt.PlacementTarget = (UIElement)this.pieContainer;
+            tt.PlacementTarget = this.pieContainer;
             tt.Placement = System.Windows.Controls.Primitives.PlacementMode.Relative;
             tt.HorizontalOffset = e.GetPosition((IInputElement)sender).X + 10;
             tt.VerticalOffset = e.GetPosition((IInputElement)sender).Y + 10;

@@ -164,7 +164,6 @@ namespace PelsaNo.DriveSpaceMapper
                 Border itemBorder = new Border();
                 itemBorder.Tag = item;
                 LinearGradientBrush backgroundBrush = new LinearGradientBrush(Colors.DeepSkyBlue, Colors.AliceBlue, 0);
-                itemBorder.Tag = item;
                 if (Depth == 0)
                 {
                     itemBorder.MouseEnter += new MouseEventHandler(itemBorder_MouseEnter);

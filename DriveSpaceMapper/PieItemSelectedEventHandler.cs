@@ -1,7 +1,7 @@
 namespace PelsaNo.DriveSpaceMapper {
     /// <summary>
-    /// The delegate for events which are raised when the DriveSpacePieControl control has chosen
-    /// to select a PieItemViewModel.
+    /// The delegate for events which are raised when the PieChart control has chosen
+    /// to select a PieItem.
     /// </summary>
     public delegate void PieItemSelectedEventHandler(object sender, PieItemSelectedEventArgs e);
 }

@@ -63,13 +63,13 @@ namespace PelsaNo.DriveSpaceMapper
             if(HasDummyChild) {
                 return;
             }
-            ChildrenChangedEventHandler argsChildAdded = (item, parent) =>
+            ChildrenChangedEventHandler addChild = (childSender, childArgs) =>
             {
                 _children.Add(new TreeViewItemViewModel(e.Child, this) { Menu = Menu });
                 OnPropertyChanged("FileCount");
                 OnPropertyChanged("FolderCount");
             };
-            mDispatcher.BeginInvoke(argsChildAdded, sender, e);
+            mDispatcher.BeginInvoke(addChild, sender, e);
         }
 
 
